@@ -12,7 +12,7 @@ namespace NewLandPriceChecker.Classes
         /// Failures are logged and swallowed, so a caller cannot tell a cleared table from one left
         /// untouched.
         /// </summary>
-        public static void ClearTable(String mTable, String where)
+        public static void ClearTable(String mTable, String where = null)
         {
             try
             {
@@ -35,7 +35,7 @@ namespace NewLandPriceChecker.Classes
             }
         }
 
-        public static int CountRowsInTable(String mTable, String where)
+        public static int CountRowsInTable(String mTable, String where = null)
         {
             try
             {
