@@ -1,0 +1,24 @@
+using System.IO;
+using NewLandPriceChecker.Classes;
+using Xunit;
+
+namespace NewLandPriceChecker.Tests
+{
+    public class UtilsTests
+    {
+        public UtilsTests()
+        {
+            Workspace.Enter();
+        }
+
+        [Fact]
+        public void ErrorIsLoggedWithFunctionAndDescription()
+        {
+            foreach (string log in Directory.GetFiles(Workspace.ErrorDir)) File.Delete(log);
+            Utils.SaveError("LOAD ARTS", "файл занят");
+            string text = Workspace.ErrorLogs();
+            Assert.Contains("LOAD ARTS", text);
+            Assert.Contains("файл занят", text);
+        }
+    }
+}
