@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using NewLandPriceChecker.Classes;
 using NewLandPriceChecker.Classes.Objects;
 using Xunit;
@@ -36,6 +37,8 @@ namespace NewLandPriceChecker.Tests
         {
             Server.StopServer();
             Core.Devices = new List<Device>();
+            // The aborted listener logs its end; let it finish before another test reads the logs.
+            Thread.Sleep(200);
         }
 
         [Fact]
