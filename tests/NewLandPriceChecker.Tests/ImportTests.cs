@@ -66,7 +66,7 @@ namespace NewLandPriceChecker.Tests
         public void UnparsablePriceIsStoredAsMinusOneAndLogged()
         {
             Workspace.NewBase();
-            foreach (string log in Directory.GetFiles(Workspace.ErrorDir)) File.Delete(log);
+            Workspace.ClearErrorLogs();
             LoadData.LoadArts(Drop("a.txt", "-", "0;A1;Хлеб;дёшево"));
             Assert.Contains("ART PRICE ERR", Workspace.ErrorLogs());
 

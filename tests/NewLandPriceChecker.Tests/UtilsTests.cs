@@ -1,4 +1,3 @@
-using System.IO;
 using NewLandPriceChecker.Classes;
 using Xunit;
 
@@ -14,7 +13,7 @@ namespace NewLandPriceChecker.Tests
         [Fact]
         public void ErrorIsLoggedWithFunctionAndDescription()
         {
-            foreach (string log in Directory.GetFiles(Workspace.ErrorDir)) File.Delete(log);
+            Workspace.ClearErrorLogs();
             Utils.SaveError("LOAD ARTS", "файл занят");
             string text = Workspace.ErrorLogs();
             Assert.Contains("LOAD ARTS", text);

@@ -37,6 +37,11 @@ namespace NewLandPriceChecker.Tests
             SQLiteDB.CreateDB();
         }
 
+        public static void ClearErrorLogs()
+        {
+            foreach (string log in Directory.GetFiles(ErrorDir)) File.Delete(log);
+        }
+
         public static string ErrorLogs()
         {
             StringBuilder all = new StringBuilder();
