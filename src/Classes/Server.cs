@@ -25,8 +25,8 @@ namespace NewLandPriceChecker.Classes
         /// The ART_NAME and PRICE placeholders are replaced in getDataForLinux. The surrounding
         /// escape sequences are sent as they are.
         /// </summary>
-        private static string DATA_TEMPLATE_WITH_ART = "x1bC0" + "\x1b%" + "\u001BB3" + TAG_ART_NAME + "\u001BB7" + "\x1b.8" + TAG_ART_PRICE + "\x03";
-        private static string DATA_TEMPLATE_WITHOUT_ART = "x1bC0" + "\x1b%" + "\u001BB4" + "\x1b." + "4" + "Товар не найден" + "\x03";
+        private static string DATA_TEMPLATE_WITH_ART = "\u001BC0" + "\x1b%" + "\u001BB3" + TAG_ART_NAME + "\u001BB7" + "\x1b.8" + TAG_ART_PRICE + "\x03";
+        private static string DATA_TEMPLATE_WITHOUT_ART = "\u001BC0" + "\x1b%" + "\u001BB4" + "\x1b." + "4" + "Товар не найден" + "\x03";
 
         public static void StartServer()
         {

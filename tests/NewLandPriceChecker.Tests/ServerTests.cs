@@ -57,7 +57,7 @@ namespace NewLandPriceChecker.Tests
             string name = "ДЕМО: " + LongName;
             using (var terminal = new Terminal())
             {
-                Assert.Equal("x1bC0\x1b%\u001BB3" + name.Substring(0, 24) + "\r" + name.Substring(24) + "\r" + "\u001BB7\x1b.880,00демо\x03",
+                Assert.Equal("\u001BC0\x1b%\u001BB3" + name.Substring(0, 24) + "\r" + name.Substring(24) + "\r" + "\u001BB7\x1b.880,00демо\x03",
                     terminal.Scan("4600002"));
             }
         }
@@ -70,7 +70,7 @@ namespace NewLandPriceChecker.Tests
                 Assert.Equal("NOT_FOUND", terminal.Scan("999"));
                 Assert.Equal("NOT_FOUND", terminal.Scan("4600009"));
                 Core.Devices[0].OS = Core.DeviceOS.Linux;
-                Assert.Equal("x1bC0\x1b%\u001BB4\x1b.4Товар не найден\x03", terminal.Scan("4600009"));
+                Assert.Equal("\u001BC0\x1b%\u001BB4\x1b.4Товар не найден\x03", terminal.Scan("4600009"));
             }
         }
 
