@@ -185,6 +185,7 @@ namespace NewLandPriceChecker.Classes
         public static void TimerTick(object stateInfo)
         {
             if (checkTimesIsBusy) { return; }
+            checkTimesIsBusy = true;
             Thread checkThread = new Thread(new ThreadStart(CheckFolders));
             checkThread.Start();
         }
@@ -193,9 +194,8 @@ namespace NewLandPriceChecker.Classes
         {
             try
             {
-                // The flag is cleared on both the success and the exception path; otherwise no
-                // later tick would ever load files.
-                checkTimesIsBusy = true;
+                // TimerTick sets the flag before starting this thread. It is cleared on both the
+                // success and the exception path; otherwise no later tick would ever load files.
                 if (LoadData.ExchangeFolderHasFiles()) { LoadData.LoadFiles(); }
                 checkTimesIsBusy = false;
             }

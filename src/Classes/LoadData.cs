@@ -122,9 +122,9 @@ namespace NewLandPriceChecker.Classes
                         Barcode mBC = new Barcode();
                         mBC.ArtBarcode = arrString[1];
                         mBC.Measure = arrString[2];
-                        // Parsed with the current culture and without the dot-to-comma step used
-                        // for prices. A failure stores -1.
-                        try { mBC.Qty = Double.Parse(arrString[3]); }
+                        // Parsed like prices: the dot becomes a comma, then the current culture
+                        // parses it. A failure stores -1.
+                        try { mBC.Qty = Double.Parse(arrString[3].Replace(".", ",")); }
                         catch (Exception ex) { mBC.Qty = -1; Utils.SaveError("BC QTY ERROR", ex.Message); }
                         mBC.ArtOutID = arrString[4];
                         if (isUpdateAll) SQLQuery.InsertBarcode(conn, mBC);

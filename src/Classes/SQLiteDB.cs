@@ -86,6 +86,7 @@ namespace NewLandPriceChecker.Classes
                     cmd = conn.CreateCommand();
                     cmd.CommandText = strSQL;
                     cmd.ExecuteNonQuery();
+                    conn.Close();
                     SQLiteDB.CloseConnection();
                 }
             }

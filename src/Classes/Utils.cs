@@ -34,10 +34,10 @@ namespace NewLandPriceChecker.Classes
         {
             try
             {
-                // The name has one-second resolution with a 12-hour hour, so two errors in the
-                // same second, or the same time twelve hours apart, overwrite one file.
-                StreamWriter log = new StreamWriter(Settings.ERROR_PATH + @"\" + DateTime.Now.ToString("dd_MM_yyyy_hh_mm_ss") + ".log");
-                log.Write(func + "\r\n\r\n" + description);
+                // The name has one-second resolution, so errors in the same second are appended
+                // to one file, each record ending with a line break.
+                StreamWriter log = new StreamWriter(Settings.ERROR_PATH + @"\" + DateTime.Now.ToString("dd_MM_yyyy_HH_mm_ss") + ".log", true);
+                log.WriteLine(func + "\r\n\r\n" + description);
                 log.Close();
             }
             catch (Exception e)

@@ -257,6 +257,7 @@ namespace NewLandPriceChecker.Forms
         private void Window_Closed(object sender, EventArgs e) {
             Classes.Server.StopServer();
             Classes.Core.Destroy();           
+            if (mTrayIcon != null) mTrayIcon.Dispose();
         }
     }
 }
