@@ -172,8 +172,7 @@ namespace NewLandPriceChecker.Classes
         /// </summary>
         public static string getDataForAndroid(String artName, string artPrice)
         {
-            String dataTemplate = "" + artName + ";" + artPrice;
-            return dataTemplate;
+            return artName + ";" + artPrice;
         }
     }
 }

@@ -22,8 +22,7 @@ namespace NewLandPriceChecker.Classes
             {
                 // Convert.ToByte throws OverflowException for any character above 255, so only
                 // single-byte text converts.
-                byte currentByte = Convert.ToByte(charArray[i]);
-                result[i] = currentByte;
+                result[i] = Convert.ToByte(charArray[i]);
             }
 
             return result;

@@ -111,11 +111,8 @@ namespace NewLandPriceChecker.Forms
             else { DIF = new DeviceInformationForm(mOldDevice); }
 
             var res = DIF.ShowDialog();
-            Device newDevice_;
             if (res == true) {
-                newDevice_ = DIF.GetResult();
-
-                Core.Devices.Add(newDevice_);
+                Core.Devices.Add(DIF.GetResult());
                 UpdateListBoxDevices();
 
             }
