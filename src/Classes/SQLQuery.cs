@@ -140,7 +140,7 @@ namespace NewLandPriceChecker.Classes
                     SQLiteCommand cmdInsert = mConnection.CreateCommand();
 
                     cmdInsert.CommandText = @"INSERT INTO Arts (OutID, Name, Price) VALUES ( @outID, @name, @price) ";
-                    cmdInsert.Parameters.AddWithValue("@outID", Convert.ToString(mArt.OutID) ?? "");
+                    cmdInsert.Parameters.AddWithValue("@outID", mArt.OutID ?? "");
                     cmdInsert.Parameters.AddWithValue("@name", mArt.Name ?? "");
                     cmdInsert.Parameters.AddWithValue("@price", mArt.Price);
 
@@ -167,7 +167,7 @@ namespace NewLandPriceChecker.Classes
  Price = @price  WHERE OutID = @outID ";
                     cmdUpdate.Parameters.AddWithValue("@name", mArt.Name ?? "");
                     cmdUpdate.Parameters.AddWithValue("@price", mArt.Price);
-                    cmdUpdate.Parameters.AddWithValue("@outID", Convert.ToString(mArt.OutID) ?? "");
+                    cmdUpdate.Parameters.AddWithValue("@outID", mArt.OutID ?? "");
 
                     int result = cmdUpdate.ExecuteNonQuery();
 
@@ -194,7 +194,7 @@ namespace NewLandPriceChecker.Classes
                     cmdInsert.Parameters.AddWithValue("@barcode", mBarcode.ArtBarcode ?? "");
                     cmdInsert.Parameters.AddWithValue("@measure", mBarcode.Measure ?? "");
                     cmdInsert.Parameters.AddWithValue("@qty", mBarcode.Qty);
-                    cmdInsert.Parameters.AddWithValue("@artOutID", Convert.ToString(mBarcode.ArtOutID) ?? "");
+                    cmdInsert.Parameters.AddWithValue("@artOutID", mBarcode.ArtOutID ?? "");
 
                     cmdInsert.ExecuteNonQuery();
                 }
@@ -218,7 +218,7 @@ namespace NewLandPriceChecker.Classes
  ArtOutID = @artOutID, 
  Measure = @measure, 
  Qty = @qty WHERE Barcode = @barcode";
-                    cmdUpdate.Parameters.AddWithValue("@artOutID", Convert.ToString(mBarcode.ArtOutID) ?? "");
+                    cmdUpdate.Parameters.AddWithValue("@artOutID", mBarcode.ArtOutID ?? "");
                     cmdUpdate.Parameters.AddWithValue("@measure", mBarcode.Measure ?? "");
                     cmdUpdate.Parameters.AddWithValue("@qty", mBarcode.Qty);
                     cmdUpdate.Parameters.AddWithValue("@barcode", mBarcode.ArtBarcode ?? "");
