@@ -57,7 +57,6 @@ namespace NewLandPriceChecker.Classes
         {
             ReadXMLSetting();
             if (!Directory.Exists(EXCHANGE_DIR)) { Directory.CreateDirectory(EXCHANGE_DIR); }
-            if (!Directory.Exists(EXCHANGE_DIR)) { Directory.CreateDirectory(EXCHANGE_DIR); }
             if (!Directory.Exists(ERROR_PATH)) { Directory.CreateDirectory(ERROR_PATH); }
         }
 
